@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TORRADOR.ExpenseLogger.DomainModel.Abstract;
+using TORRADOR.ExpenseLogger.DomainModel.Concrete.RecurTypes;
+using TORRADOR.ExpenseLogger.DomainModel.Entities;
+using TORRADOR.Library.Email.Abstract;
+using TORRADOR.Library.Email.Concrete;
+using TORRADOR.Library.Test.Attributes;
+
+namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
+{
+    [TicketAttribute(Id=16, Summary="Add ability to setup recurring expenses ")]
+    public class RecurringExpenseInserter : ITask
+    {
+        #region Vars
+        ISqlRepository m_repo   = null;
+        private string m_name;
+        private bool   m_enabled;
+        #endregion
+
+        #region Properties
+        public string Name
+        {
+            get { return m_name; }
+            private set { m_name = value; }
+        }
+
+        public bool   Enabled
+        {
+            get { return m_enabled; }
+            private set { m_enabled = value; }
+        }
+        #endregion
+
+        public RecurringExpenseInserter(string name, bool isEnabled, ISqlRepository repository)
+        {
+            this.Name                                   = name;
+            this.Enabled                                = isEnabled;
+            this.m_repo                                 = repository;
+        }
+
+        private Expense ConvertRecurringExpenseToExpense(RecurringExpense re)
+        {
+            return new Expense()
+            {
+                UserID      = re.UserId,
+                ExpenseDate = DateTime.Now,
+                Description = re.Description,
+                CategoryID  = re.CategoryId,
+                Amount      = re.Amount
+            };
+        }
+
+
+
+        #region ITask methods
+        /// <summary>
+        /// Creates an Expense, dated now, for every enabled recurring expense of every user that
+        /// falls due today. It does not record which ones it has already inserted, so running it
+        /// more than once on the same day inserts duplicates.
+        /// </summary>
+        public ProcessResult ExecuteTask()
+        {
+            var result = new ProcessResult(ProcessResult.ECode.Success, "", "");
+
+            if (this.Enabled)
+            {
+                try
+                {
+                    var users = m_repo.GetUsers();
+
+                    // Daily items match on weekday only. For example, an item dated on a Monday is
+                    // inserted every Monday. Monthly items match on day of month, so an item on
+                    // day 31 never fires in a 30-day month. Annual items match day and month, and
+                    // Once items match the full date.
+                    var funcs = new Func<IEnumerable<Expense>>[]
+                        {
+                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Daily)).SelectMany(e=>e).Where(f=>f.ExpenseDate.DayOfWeek == DateTime.Now.DayOfWeek).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
+                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Monthly)).SelectMany(f=>f).Where(f=>f.ExpenseDate.Day == DateTime.Now.Day).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
+                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Annually)).SelectMany(f=>f).Where(f=>f.ExpenseDate.Day == DateTime.Now.Day && f.ExpenseDate.Month == DateTime.Now.Month).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
+                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Once)).SelectMany(f=>f).Where(f=>f.ExpenseDate.Date == DateTime.Now.Date).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f))
+                            
+                        };
+
+                    // The queries are lazy, so the repository is read while the saves are
+                    // happening, one recurrence type at a time.
+                    var lists = funcs.SelectMany(f => f());
+
+                    foreach (var item in lists)
+                        m_repo.SaveExpense(item);
+                }
+                catch (Exception ex)
+                {
+                    // Expenses saved before the failure are kept. The run is not rolled back.
+                    return new ProcessResult(ProcessResult.ECode.Fail, ex);
+                }
+            }
+            else
+            {
+                result = new ProcessResult(ProcessResult.ECode.Disabled, "This task has been disabled", "");
+            }
+           
+            return result;
+
+
+        }
+
+        #endregion
+
+    }
+}
