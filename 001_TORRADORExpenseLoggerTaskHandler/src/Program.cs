@@ -242,4 +242,12 @@ namespace TORRADOR.ExpenseLogger.TaskHandler
 
         }
     }
+
+    /// <summary>
+    /// How the executable was asked to run.
+    /// </summary>
+    public enum RunMode
+    {
+        Interactive, Service, Install, Uninstall, Help, Unknown
+    }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using TORRADOR.ExpenseLogger.DomainModel.Abstract;
 using TORRADOR.ExpenseLogger.DomainModel.Concrete.RecurTypes;
 using TORRADOR.ExpenseLogger.DomainModel.Entities;
-using TORRADOR.Library.Email.Abstract;
 using TORRADOR.Library.Email.Concrete;
 using TORRADOR.Library.Test.Attributes;
 
@@ -98,7 +97,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
             }
             else
             {
-                result = new ProcessResult(ProcessResult.ECode.Disabled, "This task has been disabled", "");
+                result = new ProcessResult(ProcessResult.ECode.ProcessDisabled, "This task has been disabled", "");
             }
            
             return result;

@@ -57,7 +57,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
             {
                 // The timestamp is written before any email is sent, so a failure later in the run
                 // still blocks resending until the next day.
-                File.WriteAllText(cacheFile, DateTime.Now.ToString("dd-TORRADOR-yyyy hh:mm:ss"));
+                File.WriteAllText(cacheFile, DateTime.Now.ToString("dd-MMM-yyyy hh:mm:ss"));
             }
             catch (Exception ex)
             {
@@ -109,7 +109,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
                                 {
                                     continue;
                                 }
-                                string _subject = string.Format("ExpenseLogger System: Reminder for {0}", _rem.Date.ToString("dd-TORRADOR-yyyy"));
+                                string _subject = string.Format("ExpenseLogger System: Reminder for {0}", _rem.Date.ToString("dd-MMM-yyyy"));
                                 string _template = Emailer.GetTemplate(EmailTemplates.ReminderEmail);
                                 // The template takes the user name as {0} and the description as
                                 // {1}.

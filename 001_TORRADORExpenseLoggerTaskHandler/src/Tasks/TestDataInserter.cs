@@ -83,7 +83,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
             {
                 UserID = u.Id,
                 ExpenseDate = m_now,
-                Description = string.Format("RI {0} for {1}", expenseNo, m_now.ToString("dd-TORRADOR-yyyy")),
+                Description = string.Format("RI {0} for {1}", expenseNo, m_now.ToString("dd-MMM-yyyy")),
                 CategoryID = (short)category,
                 Amount = amount
             };

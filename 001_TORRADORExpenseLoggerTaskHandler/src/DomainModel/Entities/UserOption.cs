@@ -1,0 +1,9 @@
+using TORRADOR.ExpenseLogger.DomainModel.Concrete.ReminderSettings;
+
+namespace TORRADOR.ExpenseLogger.DomainModel.Entities
+{
+    public class UserOption
+    {
+        public EReminderDays ReminderDays { get; set; }
+    }
+}
