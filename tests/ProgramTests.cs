@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using netDumbster.smtp;
@@ -78,7 +79,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tests
         public void ServiceUnderMonoServiceRunsTheTasksAndStopsOnSigterm()
         {
             TestDb.Reset();
-            string lockFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "taskhandler-" + Guid.NewGuid() + ".lock");
+            string lockFile = Path.Combine(Path.GetTempPath(), "taskhandler-" + Guid.NewGuid() + ".lock");
             using (var service = TestDb.Start("mono-service", "--debug -l:" + lockFile + " \"" + TestDb.Exe + "\" --service --configfile Etc/TaskHandler.xml"))
             {
                 // The timer first fires 15 seconds after OnStart.
