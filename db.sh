@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts a local PostgreSQL (PGDATA, default /tmp/expenselogger-pg) if it isn't running, and creates
+# Starts a local PostgreSQL (PGDATA, default /tmp/expenselogger-pg) if none answers on localhost, and creates
 # the ExpenseLogger database anew from the shipped schema.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
@@ -10,6 +10,9 @@ if [ ! -s "$data/PG_VERSION" ]; then
   [ "$(id -u)" != 0 ] || chown postgres "$data"
   as_pg initdb -D "$data" -U postgres -A trust >/dev/null
 fi
-as_pg pg_ctl -D "$data" status >/dev/null || as_pg pg_ctl -D "$data" -l "$data/server.log" -o "-h localhost -k /tmp" -w start
+if ! pg_isready -q -h localhost; then
+  rm -f "$data/postmaster.pid"  # left by a server that was killed, its PID maybe in use by another process now
+  as_pg pg_ctl -D "$data" -l "$data/server.log" -o "-h localhost -k /tmp" -w start
+fi
 PGOPTIONS='-c client_min_messages=warning' psql -h localhost -U postgres -q -c 'DROP DATABASE IF EXISTS expenselogger' -c 'CREATE DATABASE expenselogger'
 psql -h localhost -U postgres -q -v ON_ERROR_STOP=1 -d expenselogger -f "$here/001_TORRADORExpenseLoggerTaskHandler/Etc/schema.sql"
