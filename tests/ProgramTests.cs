@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -87,7 +88,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tests
                 while (TestDb.Count("expenses") < 2 && DateTime.Now < deadline)
                     Thread.Sleep(500);
 
-                using (var kill = System.Diagnostics.Process.Start("kill", "-TERM " + service.Id))
+                using (var kill = Process.Start("kill", "-TERM " + service.Id))
                     kill.WaitForExit();
                 bool ended = service.WaitForExit(30000);
                 if (!ended)
