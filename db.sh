@@ -12,7 +12,8 @@ if [ ! -s "$data/PG_VERSION" ]; then
 fi
 if ! pg_isready -q -h localhost; then
   rm -f "$data/postmaster.pid"  # left by a server that was killed, its PID maybe in use by another process now
-  as_pg pg_ctl -D "$data" -l "$data/server.log" -o "-h localhost -k /tmp" -w start
+  # TCP only: no socket lock file in /tmp that a server of an earlier machine could have left behind
+  as_pg pg_ctl -D "$data" -l "$data/server.log" -o "-h localhost -k ''" -w start || { tail -5 "$data/server.log"; exit 1; }
 fi
 PGOPTIONS='-c client_min_messages=warning' psql -h localhost -U postgres -q -c 'DROP DATABASE IF EXISTS expenselogger' -c 'CREATE DATABASE expenselogger'
 psql -h localhost -U postgres -q -v ON_ERROR_STOP=1 -d expenselogger -f "$here/001_TORRADORExpenseLoggerTaskHandler/Etc/schema.sql"
