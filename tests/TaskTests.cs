@@ -51,8 +51,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tests
         public void RecurringExpensesAreInsertedWhenEnabledAndDueToday()
         {
             DateTime now = DateTime.Now;
-            SaveRecurringExpense("daily, same weekday", ERecurType.Daily, now.AddDays(-7));
-            SaveRecurringExpense("daily, other weekday", ERecurType.Daily, now.AddDays(-1));
+            SaveRecurringExpense("daily, yesterday", ERecurType.Daily, now.AddDays(-1));
             SaveRecurringExpense("monthly, same day", ERecurType.Monthly, new DateTime(2000, 1, now.Day));
             SaveRecurringExpense("monthly, other day", ERecurType.Monthly, now.AddDays(-1));
             SaveRecurringExpense("annually, same day and month", ERecurType.Annually, now.AddYears(-4));
@@ -61,10 +60,12 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tests
             SaveRecurringExpense("once, other year", ERecurType.Once, now.AddYears(-4));
             SaveRecurringExpense("once, today, disabled", ERecurType.Once, now, false);
 
-            var result = new RecurringExpenseInserter("RecurringExpenseInserter", true, m_repo).ExecuteTask();
+            var inserter = new RecurringExpenseInserter("RecurringExpenseInserter", true, m_repo);
 
-            Assert.Equal(ProcessResult.ECode.Success, result.Code);
-            Assert.Equal(new[] { "annually, same day and month", "daily, same weekday", "monthly, same day", "once, today" },
+            // A second run on the same day inserts nothing more.
+            foreach (var result in new[] { inserter.ExecuteTask(), inserter.ExecuteTask() })
+                Assert.Equal(ProcessResult.ECode.Success, result.Code);
+            Assert.Equal(new[] { "annually, same day and month", "daily, yesterday", "monthly, same day", "once, today" },
                          m_repo.AllExpenses.Select(e => e.Description).OrderBy(d => d));
         }
 

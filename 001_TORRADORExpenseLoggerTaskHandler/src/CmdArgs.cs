@@ -35,9 +35,9 @@ namespace TORRADOR.ExpenseLogger.TaskHandler
                     case "-c":
                     case "--configfile":
                         // Reads the following argument as the path and skips it. If -c is the last
-                        // argument, this throws IndexOutOfRangeException. A relative path is
-                        // resolved against the current directory.
-                        ConfigFile = System.IO.Path.GetFullPath(args[++i]);
+                        // argument, no path is read and Init reports the missing file. A relative
+                        // path is resolved against the current directory.
+                        if (i + 1 < args.Length) ConfigFile = System.IO.Path.GetFullPath(args[++i]);
                         break;
                     case "-i":
                     case "--install":

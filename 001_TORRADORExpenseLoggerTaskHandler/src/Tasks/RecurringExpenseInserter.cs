@@ -56,8 +56,8 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
         #region ITask methods
         /// <summary>
         /// Creates an Expense, dated now, for every enabled recurring expense of every user that
-        /// falls due today. It does not record which ones it has already inserted, so running it
-        /// more than once on the same day inserts duplicates.
+        /// falls due today, unless an expense like it was already saved today, so running it more
+        /// than once on the same day inserts no duplicates.
         /// </summary>
         public ProcessResult ExecuteTask()
         {
@@ -68,16 +68,18 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
                 try
                 {
                     var users = m_repo.GetUsers();
+                    // Saved today: a later run on the same day does not insert these again.
+                    var saved = m_repo.AllExpenses.Where(f=>f.ExpenseDate.Date == DateTime.Now.Date).ToList();
 
-                    // Daily items match on weekday only. For example, an item dated on a Monday is
-                    // inserted every Monday. Monthly items match on day of month, so an item on
-                    // day 31 never fires in a 30-day month. Annual items match day and month, and
-                    // Once items match the full date.
+                    // Daily items match every day. Monthly items match on day of month, and an item
+                    // on a day the month lacks, such as day 31 in a 30-day month, fires on its last
+                    // day. Annual items match day and month, 29 February the same way, and Once
+                    // items match the full date.
                     var funcs = new Func<IEnumerable<Expense>>[]
                         {
-                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Daily)).SelectMany(e=>e).Where(f=>f.ExpenseDate.DayOfWeek == DateTime.Now.DayOfWeek).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
-                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Monthly)).SelectMany(f=>f).Where(f=>f.ExpenseDate.Day == DateTime.Now.Day).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
-                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Annually)).SelectMany(f=>f).Where(f=>f.ExpenseDate.Day == DateTime.Now.Day && f.ExpenseDate.Month == DateTime.Now.Month).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
+                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Daily)).SelectMany(e=>e).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
+                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Monthly)).SelectMany(f=>f).Where(f=>Math.Min(f.ExpenseDate.Day, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)) == DateTime.Now.Day).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
+                            ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Annually)).SelectMany(f=>f).Where(f=>Math.Min(f.ExpenseDate.Day, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month)) == DateTime.Now.Day && f.ExpenseDate.Month == DateTime.Now.Month).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f)),
                             ()=>users.Select(f=>m_repo.GetRecurringExpenses(f, ERecurType.Once)).SelectMany(f=>f).Where(f=>f.ExpenseDate.Date == DateTime.Now.Date).Where(f=>f.Enabled).Select(f=>ConvertRecurringExpenseToExpense(f))
                             
                         };
@@ -87,7 +89,8 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
                     var lists = funcs.SelectMany(f => f());
 
                     foreach (var item in lists)
-                        m_repo.SaveExpense(item);
+                        if (!saved.Any(f=>f.UserID == item.UserID && f.CategoryID == item.CategoryID && f.Description == item.Description && f.Amount == item.Amount))
+                            m_repo.SaveExpense(item);
                 }
                 catch (Exception ex)
                 {

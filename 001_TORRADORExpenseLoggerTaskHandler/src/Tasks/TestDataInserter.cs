@@ -41,8 +41,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
         [Ticket(Id = 2, Summary = "Add comprehensive logging for all TORRADOR.* assemblies")]
         public ProcessResult ExecuteTask()
         {
-            // Code 0 is returned on success and also when an exception is caught and logged, so
-            // callers cannot tell the two apart from the result.
+            // Code 0 is returned on success; an exception is logged and returned as Fail.
             ProcessResult result = new ProcessResult((ProcessResult.ECode)0, "", "");
             if (Enabled)
             {
@@ -57,6 +56,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
                 catch (Exception ex)
                 {
                     m_log.Fatal("Fatal error occured. Quiting.", ex);
+                    result = new ProcessResult(ProcessResult.ECode.Fail, ex);
                 }
             }
             else
@@ -76,9 +76,9 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
             int expenseNo = m_repo.AllExpenses.Count(x => x.ExpenseDate.Date == m_now.Date) + 1;
             double amount = 0.0;
             // Retries while the product is zero, which happens whenever Next(10) returns 0; a
-            // construction millisecond of 0 would divide by zero and give infinity.
+            // construction millisecond of 0 is taken as 1, so it does not divide by zero.
             while (amount < 0.05)
-                amount = (1000.0 / (double)m_now.Millisecond) * (double)(m_rand.Next(10));
+                amount = (1000.0 / (double)Math.Max(m_now.Millisecond, 1)) * (double)(m_rand.Next(10));
             Expense expense = new Expense()
             {
                 UserID = u.Id,
