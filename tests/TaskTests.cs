@@ -62,9 +62,9 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tests
 
             var inserter = new RecurringExpenseInserter("RecurringExpenseInserter", true, m_repo);
 
+            Assert.Equal(ProcessResult.ECode.Success, inserter.ExecuteTask().Code);
             // A second run on the same day inserts nothing more.
-            foreach (var result in new[] { inserter.ExecuteTask(), inserter.ExecuteTask() })
-                Assert.Equal(ProcessResult.ECode.Success, result.Code);
+            Assert.Equal(ProcessResult.ECode.Success, inserter.ExecuteTask().Code);
             Assert.Equal(new[] { "annually, same day and month", "daily, yesterday", "monthly, same day", "once, today" },
                          m_repo.AllExpenses.Select(e => e.Description).OrderBy(d => d));
         }

@@ -56,8 +56,8 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
         #region ITask methods
         /// <summary>
         /// Creates an Expense, dated now, for every enabled recurring expense of every user that
-        /// falls due today, unless an expense like it was already saved today, so running it more
-        /// than once on the same day inserts no duplicates.
+        /// falls due today and has no like expense saved today, so running it more than once on the
+        /// same day inserts no duplicates.
         /// </summary>
         public ProcessResult ExecuteTask()
         {
