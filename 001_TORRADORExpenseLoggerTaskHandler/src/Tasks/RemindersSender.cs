@@ -74,7 +74,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
 
         public ProcessResult ExecuteTask()
         {
-            ProcessResult result = new ProcessResult((ProcessResult.ECode)0, "", "");
+            ProcessResult result = new ProcessResult(ProcessResult.ECode.Success, "", "");
             if (Enabled)
             {
                 if (MustSendReminders())

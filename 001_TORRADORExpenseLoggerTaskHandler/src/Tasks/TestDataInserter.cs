@@ -41,8 +41,8 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
         [Ticket(Id = 2, Summary = "Add comprehensive logging for all TORRADOR.* assemblies")]
         public ProcessResult ExecuteTask()
         {
-            // Code 0 is returned on success; an exception is logged and returned as Fail.
-            ProcessResult result = new ProcessResult((ProcessResult.ECode)0, "", "");
+            // An exception is logged and returned as Fail.
+            ProcessResult result = new ProcessResult(ProcessResult.ECode.Success, "", "");
             if (Enabled)
             {
                 try
