@@ -78,7 +78,7 @@ namespace TORRADOR.ExpenseLogger.TaskHandler.Tasks
             // Retries while the product is zero, which happens whenever Next(10) returns 0; a
             // construction millisecond of 0 is taken as 1, so it does not divide by zero.
             while (amount < 0.05)
-                amount = (1000.0 / (double)Math.Max(m_now.Millisecond, 1)) * (double)(m_rand.Next(10));
+                amount = (1000.0 / Math.Max(m_now.Millisecond, 1)) * m_rand.Next(10);
             Expense expense = new Expense()
             {
                 UserID = u.Id,
