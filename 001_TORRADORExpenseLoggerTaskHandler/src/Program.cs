@@ -61,12 +61,12 @@ namespace TORRADOR.ExpenseLogger.TaskHandler
                 m_log.InfoFormat("Reading configuration from: {0}", Args.ConfigFile);
 
                 // start WindsorContainer
-                var windsorInstaller = new WindsorContainer(Args.ConfigFile);
+                var container = new WindsorContainer(Args.ConfigFile);
                 // The selector must be registered before Resolve, so the emailer dependencies of
                 // the tasks are chosen through it.
-                windsorInstaller.Kernel.AddHandlerSelector(new EmailerHandlerSelector());
+                container.Kernel.AddHandlerSelector(new EmailerHandlerSelector());
 
-                var taskArray = windsorInstaller.Resolve(typeof(TaskArray)) as TaskArray;
+                var taskArray = container.Resolve(typeof(TaskArray)) as TaskArray;
                 m_tasks       = taskArray.Tasks;
 
 
